@@ -206,7 +206,7 @@ namespace LabelCreator.D365
         /// </summary>
         public AxLabel FindLabel(string labelId)
         {
-            return Labels.GetValueOrDefault(labelId, null);
+            return Labels.GetValueOrDefault(labelId);
         }
 
         /// <summary>

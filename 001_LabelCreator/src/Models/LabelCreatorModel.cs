@@ -460,7 +460,7 @@ namespace LabelCreator.Models
         return string.Empty;
       }
       // Unknown or empty languages read as an empty string, never null.
-      return DictionaryUtils.GetValueOrDefault(this.labelTextLanguages, language.ToUpperInvariant(), null)?.TextValue ?? string.Empty;
+      return DictionaryUtils.GetValueOrDefault(this.labelTextLanguages, language.ToUpperInvariant())?.TextValue ?? string.Empty;
     }
 
     public void SetLanguageText(string language, string text)

@@ -5,6 +5,11 @@ namespace LabelCreator.Utils
 {
     public static class DictionaryUtils
     {
+        public static TValue GetValueOrDefault<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key)
+        {
+            return dictionary.GetValueOrDefault(key, default(TValue));
+        }
+
         public static TValue GetValueOrDefault<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key, TValue defaultValue)
         {
             // A null key returns the default, because TryGetValue would throw on it.
