@@ -5,6 +5,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Dynamic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -25,56 +26,66 @@ namespace ExampleHost
             "updateSaveButtonCallback", "messageCallBack"
         };
 
+        private static readonly LabelCreatorEdge.LabelCreatorEdge bridge = new LabelCreatorEdge.LabelCreatorEdge();
         private static readonly object printLock = new object();
         private static DateTime lastPrint = DateTime.UtcNow;
 
+        /// <summary>Where the host prints; tests read it.</summary>
+        public static TextWriter Output { get; set; } = Console.Out;
+
+        /// <summary>How long nothing must be printed before the next line is read.</summary>
+        public static int QuietMilliseconds { get; set; } = 500;
+
         public static void Main()
         {
-            var bridge = new LabelCreatorEdge.LabelCreatorEdge();
             string line;
             while ((line = Console.In.ReadLine()) != null)
             {
-                line = line.Trim();
-                if (line.Length == 0 || line.StartsWith("#"))
-                {
-                    continue;
-                }
+                Execute(line);
+            }
+        }
 
-                var space = line.IndexOf(' ');
-                var method = space < 0 ? line : line.Substring(0, space);
-                var json = space < 0 ? "null" : line.Substring(space + 1);
-                object result;
-                try
-                {
-                    var input = ToFrontEnd(new JavaScriptSerializer().DeserializeObject(json));
-                    if (method == "Load")
-                    {
-                        var callbacks = (IDictionary<string, object>)(input as ExpandoObject ?? new ExpandoObject());
-                        foreach (var name in CallbackNames)
-                        {
-                            callbacks[name] = Callback(name);
-                        }
-
-                        input = callbacks;
-                    }
-
-                    var info = typeof(LabelCreatorEdge.LabelCreatorEdge).GetMethod(method);
-                    if (info == null)
-                    {
-                        throw new MissingMethodException("LabelCreatorEdge", method);
-                    }
-
-                    result = ((Task<object>)info.Invoke(bridge, new[] { input })).Result;
-                }
-                catch (Exception e)
-                {
-                    result = "host error: " + (e is TargetInvocationException ? e.InnerException : e).Message;
-                }
-
-                Print(method + " -> " + ToJson(result));
-                WaitQuiet();
+        /// <summary>Runs one line "Method {json}" and waits until the output is quiet.</summary>
+        public static void Execute(string line)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#"))
+            {
+                return;
             }
 
+            var space = line.IndexOf(' ');
+            var method = space < 0 ? line : line.Substring(0, space);
+            var json = space < 0 ? "null" : line.Substring(space + 1);
+            object result;
+            try
+            {
+                var input = ToFrontEnd(new JavaScriptSerializer().DeserializeObject(json));
+                if (method == "Load")
+                {
+                    var callbacks = (IDictionary<string, object>)(input as ExpandoObject ?? new ExpandoObject());
+                    foreach (var name in CallbackNames)
+                    {
+                        callbacks[name] = Callback(name);
+                    }
+
+                    input = callbacks;
+                }
+
+                var info = typeof(LabelCreatorEdge.LabelCreatorEdge).GetMethod(method);
+                if (info == null)
+                {
+                    throw new MissingMethodException("LabelCreatorEdge", method);
+                }
+
+                result = ((Task<object>)info.Invoke(bridge, new[] { input })).Result;
+            }
+            catch (Exception e)
+            {
+                result = "host error: " + (e is TargetInvocationException ? e.InnerException : e).Message;
+            }
+
+            Print(method + " -> " + ToJson(result));
             WaitQuiet();
         }
 
@@ -91,7 +102,7 @@ namespace ExampleHost
         {
             lock (printLock)
             {
-                Console.WriteLine(text);
+                Output.WriteLine(text);
                 lastPrint = DateTime.UtcNow;
             }
         }
@@ -103,7 +114,7 @@ namespace ExampleHost
                 Thread.Sleep(100);
                 lock (printLock)
                 {
-                    if ((DateTime.UtcNow - lastPrint).TotalMilliseconds >= 500)
+                    if ((DateTime.UtcNow - lastPrint).TotalMilliseconds >= QuietMilliseconds)
                     {
                         return;
                     }
@@ -156,6 +167,9 @@ namespace ExampleHost
                     return;
                 case Enum e:
                     WriteJson(text, e.ToString());
+                    return;
+                case DateTime date:
+                    WriteJson(text, date.ToString("o"));
                     return;
                 case Delegate d:
                     WriteJson(text, "function " + d.Method.Name);

@@ -26,23 +26,11 @@ namespace LabelCreator.Data
         [XmlElement("Item")]
         public DataValue[] ItemsArray
         {
-            get
-            {
-                List<DataValue> result = new List<DataValue>();
-                foreach (KeyValuePair<string, string> item in this.Items)
-                {
-                    result.Add(new DataValue { Key = item.Key, Value = item.Value });
-                }
-
-                return result.ToArray();
-            }
+            get => DataValue.FromDictionary(this.Items);
             set
             {
                 this.Items = new Dictionary<string, string>();
-                foreach (DataValue item in value ?? new DataValue[0])
-                {
-                    this.Items[item.Key] = item.Value;
-                }
+                DataValue.AddToDictionary(value, this.Items);
             }
         }
     }

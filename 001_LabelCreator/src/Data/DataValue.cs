@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Linq;
+
 namespace LabelCreator.Data
 {
     /// <summary>
@@ -8,5 +11,18 @@ namespace LabelCreator.Data
         public string Key { get; set; }
 
         public string Value { get; set; }
+
+        internal static DataValue[] FromDictionary(IDictionary<string, string> items)
+        {
+            return items.Select(n => new DataValue { Key = n.Key, Value = n.Value }).ToArray();
+        }
+
+        internal static void AddToDictionary(DataValue[] values, IDictionary<string, string> items)
+        {
+            foreach (DataValue item in values ?? new DataValue[0])
+            {
+                items[item.Key] = item.Value;
+            }
+        }
     }
 }

@@ -23,23 +23,11 @@ namespace LabelCreator.Data
         [XmlArrayItem("Value")]
         public DataValue[] ValuesArray
         {
-            get
-            {
-                List<DataValue> result = new List<DataValue>();
-                foreach (KeyValuePair<string, string> item in this.Values)
-                {
-                    result.Add(new DataValue { Key = item.Key, Value = item.Value });
-                }
-
-                return result.ToArray();
-            }
+            get => DataValue.FromDictionary(this.Values);
             set
             {
                 this.Values.Clear();
-                foreach (DataValue item in value ?? new DataValue[0])
-                {
-                    this.Values[item.Key] = item.Value;
-                }
+                DataValue.AddToDictionary(value, this.Values);
             }
         }
 

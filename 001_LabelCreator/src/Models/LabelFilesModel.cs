@@ -26,6 +26,7 @@ namespace LabelCreator.Models
             // that moment.
             labelCreatorModel.MaxLabelIndex = () => MaxLabelIndex;
             AddTextLoadedEventHandler(labelCreatorModel.GetTextParameters(), "LabelId", (object sender, string newtext) => UpdateCurrentLabelIdExist());
+            labelCreatorModel.LabelIdChanged += (sender, oldText, newText) => UpdateCurrentLabelIdExist();
             var camelTextTransformationTextParameters = labelCreatorModel.CamelTextTransformationModel.GetTextParameters();
             AddTextLoadedEventHandler(camelTextTransformationTextParameters, "Text", (object sender, string newtext) => UpdateCurrentLabelTextExist());
 

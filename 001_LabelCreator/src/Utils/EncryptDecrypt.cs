@@ -54,16 +54,22 @@ namespace LabelCreator.Utils
                 // Input shorter than the 4-byte prefix cannot be decrypted.
                 if (msDecrypt.Read(hash, 0, 4) != 4)
                     throw new DecryptErrorException();
-                using (var csDecrypt = new CryptoStream(msDecrypt, rijndael.CreateDecryptor(), CryptoStreamMode.Read))
-                using (var srDecrypt = new StreamReader(csDecrypt))
+                string result;
+                try
                 {
-                    var result = srDecrypt.ReadToEnd();
-                    // A wrong key or IV usually fails in padding or gives text whose hash differs;
-                    // both surface as an exception.
-                    if (result.GetHashCode() != BitConverter.ToInt32(hash, 0))
-                        throw new DecryptErrorException();
-                    return result;
+                    using (var csDecrypt = new CryptoStream(msDecrypt, rijndael.CreateDecryptor(), CryptoStreamMode.Read))
+                    using (var srDecrypt = new StreamReader(csDecrypt))
+                        result = srDecrypt.ReadToEnd();
                 }
+                catch (CryptographicException e)
+                {
+                    throw new DecryptErrorException(e);
+                }
+                // A wrong key or IV usually fails in padding or gives text whose hash differs;
+                // both surface as DecryptErrorException.
+                if (result.GetHashCode() != BitConverter.ToInt32(hash, 0))
+                    throw new DecryptErrorException();
+                return result;
             }
         }
 
@@ -78,8 +84,15 @@ namespace LabelCreator.Utils
             {
                 // Disposing the CryptoStream flushes the last block before msDecrypt.ToArray reads
                 // it.
-                using (var csDecrypt = new CryptoStream(msDecrypt, rijndael.CreateDecryptor(), CryptoStreamMode.Write))
-                    csDecrypt.Write(bytes, 4, bytes.Length - 4);
+                try
+                {
+                    using (var csDecrypt = new CryptoStream(msDecrypt, rijndael.CreateDecryptor(), CryptoStreamMode.Write))
+                        csDecrypt.Write(bytes, 4, bytes.Length - 4);
+                }
+                catch (CryptographicException e)
+                {
+                    throw new DecryptErrorException(e);
+                }
                 var data = msDecrypt.ToArray();
                 if (SuperFastHashUInt16Hack.Hash(data, data.Length) != BitConverter.ToUInt32(bytes, 0))
                     throw new DecryptErrorException();

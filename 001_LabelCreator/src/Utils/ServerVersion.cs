@@ -61,6 +61,7 @@ namespace LabelCreator.Utils
             }
             catch
             {
+                // No answer (or an unreadable one): AvailableVersion stays null.
             }
         }
     }

@@ -52,10 +52,9 @@ namespace LabelCreator.Utils
                 foreach (var textParameter in parameters)
                 {
                     loaded.Add(textParameter);
-                    string value = labelCreatorText.GetValue(textParameter.Id);
-                    if (value != null)
+                    if (labelCreatorText.Values.ContainsKey(textParameter.Id))
                     {
-                        textParameter.LoadText(value);
+                        textParameter.LoadText(labelCreatorText.GetValue(textParameter.Id));
                     }
                 }
 

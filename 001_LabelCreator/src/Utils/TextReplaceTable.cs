@@ -96,13 +96,13 @@ namespace LabelCreator.Utils
         }
 
         /// <summary>
-        /// A relative name is taken from the folder that holds this library; a missing file gives
-        /// no lines.
+        /// A relative name is taken from the folder that holds this library (its CodeBase, which a
+        /// shadow copy does not move); a missing file throws FileNotFoundException.
         /// </summary>
         private static string[] ReadLines(string fileName)
         {
-            string path = Path.Combine(Path.GetDirectoryName(typeof(TextReplaceTable).Assembly.Location), fileName);
-            return File.Exists(path) ? File.ReadAllLines(path) : new string[0];
+            string path = Path.Combine(Path.GetDirectoryName(new Uri(typeof(TextReplaceTable).Assembly.CodeBase).LocalPath), fileName);
+            return File.ReadAllLines(path);
         }
     }
 }

@@ -126,7 +126,7 @@ namespace LabelCreator.ViewModels
         /// <summary>
         /// Get or set names of tables of replacing chars.
         /// </summary>
-        public string[] ReplaceCharsTableFileNames { get; set; }
+        public string[] ReplaceCharsTableFileNames { get; set; } = new string[0];
 
         /// <summary>
         /// Get or set names of tables of ignored words.
@@ -1196,9 +1196,6 @@ namespace LabelCreator.ViewModels
                 this.EnableLabelsSave = false;
             }
             
-            this.ReplaceCharsTableFileNames = this.SetTableFileNames(this.ReplaceCharsTableFileNames, parameters.ReplaceCharsTableFileNames);
-            this.IgnoredWordsTableFileNames = this.SetTableFileNames(this.IgnoredWordsTableFileNames, parameters.IgnoredWordsTableFileNames);
-            
             // Tables are cleared before loading, so repeated parameter loads do not stack entries.
             this.camelTextTransformationModel.ClearReplcaseCharsTable();
             this.camelTextTransformationModel.ClearIgnoredWordsTable();
@@ -1212,6 +1209,10 @@ namespace LabelCreator.ViewModels
             {
                 this.camelTextTransformationModel.LoadIgnoredWordsTableFromFile(fileName);
             }
+
+            // The names are kept only when every table loaded; a missing file throws above.
+            this.ReplaceCharsTableFileNames = this.SetTableFileNames(this.ReplaceCharsTableFileNames, parameters.ReplaceCharsTableFileNames);
+            this.IgnoredWordsTableFileNames = this.SetTableFileNames(this.IgnoredWordsTableFileNames, parameters.IgnoredWordsTableFileNames);
         }
 
         /// <summary>
@@ -1222,6 +1223,7 @@ namespace LabelCreator.ViewModels
             // These defaults apply only when no configuration was loaded. Ignored words come from
             // IgnoredWords.txt, and daily update checks are on.
             this.IgnoredWordsTableFileNames = this.SetTableFileNames(this.IgnoredWordsTableFileNames, new string[] { "IgnoredWords.txt" });
+            this.camelTextTransformationModel.LoadIgnoredWordsTableFromFile("IgnoredWords.txt");
             this.CheckCheckUpdatesAtStartup = true;
         }
 
@@ -1237,10 +1239,10 @@ namespace LabelCreator.ViewModels
 
             int newCount = fileNames?.Count() ?? 0;
             int oldCount = table?.Count() ?? 0;
-            // A new array is made when the old one is empty or shorter; otherwise the old array is
-            // reused. The first newCount slots are then filled in order. A null fileNames counts
-            // as zero names.
-            if (oldCount < newCount || oldCount == 0)
+            // A new array is made when the old one is empty or of another length; otherwise the old
+            // array is reused. The slots are then filled in order. A null fileNames counts as zero
+            // names.
+            if (oldCount != newCount || oldCount == 0)
             {
                 result = new string[newCount];
             }

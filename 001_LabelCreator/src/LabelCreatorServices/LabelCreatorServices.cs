@@ -5,7 +5,7 @@ namespace LabelCreator.LabelCreatorServices
     /// <summary>
     /// Typed service look-up on any IServiceProvider.
     /// </summary>
-    public static class ServiceProviderExtensions
+    public static class LabelCreatorServices
     {
         public static T GetService<T>(this IServiceProvider serviceProvider)
         {
