@@ -170,7 +170,7 @@ namespace LabelCreator.Tests
             var folder = Path.Combine(Path.GetTempPath(), "v3-host-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(folder, "data"));
             var bin = Path.GetDirectoryName(new Uri(typeof(ExampleHost.Program).Assembly.CodeBase).LocalPath);
-            foreach (var file in new[] { "ExampleHost.exe", "LabelCreatorEdge.dll", "LabelCreatorLib.dll" })
+            foreach (var file in new[] { "ExampleHost.exe", "LabelCreatorEdge.dll", "LabelCreatorLib.dll", "IgnoredWords.txt" })
             {
                 File.Copy(Path.Combine(bin, file), Path.Combine(folder, file));
             }
@@ -225,8 +225,7 @@ namespace LabelCreator.Tests
                 Directory.Delete(Metadata, true);
             }
 
-            // The ignored-words table is left out while the file is loaded: a relative table name is
-            // taken from LabelCreatorLib.dll's folder, which xunit's shadow copy does not hold.
+            // The ignored-words table is left out while the file is loaded, so label texts stay whole.
             public static string WithPath(string parameters, string path, string[] ignoredWords)
             {
                 var values = new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(parameters);
