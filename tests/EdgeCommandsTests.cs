@@ -84,7 +84,9 @@ namespace LabelCreator.Tests
                     Assert.Contains("\"ControlText\":\"Kundenname\"", printed.Last(n => n.Contains($"\"Id\":\"{editId}\"")));
                     Assert.Equal("GetDropDownList -> [{\"selected\":true,\"text\":\"de\"},{\"selected\":false,\"text\":\"en-US\"}]", printed.Lines("GetDropDownList -> ").Single());
 
-                    printed = HostSession.Run($"SetText {{\"Id\":\"{editId}\",\"Text\":\"Kunde\"}}", "Close {}", "Load {}", "GetState {}");
+                    // The settings that Close writes are loaded by a new host, as at the next start.
+                    HostSession.Run($"SetText {{\"Id\":\"{editId}\",\"Text\":\"Kunde\"}}", "Close {}");
+                    printed = RunOwnHost(null, HostSession.SettingsFile, "Load {}", "GetState {}");
                     Assert.Contains($"messageCallBack: {{\"messageType\":\"AddLabelTextEditor\",\"prevEditId\":null,\"editId\":\"{editId}\"}}", printed);
                     Assert.Contains($"messageCallBack: {{\"messageType\":\"SetLanguageButtonText\",\"id\":\"{editId}-lang\",\"value\":\"de\"}}", printed);
                     Assert.Contains($"{{\"Id\":\"{editId}\",\"Callback\":\"function \\u003cCallback\\u003eb__0\",\"ControlText\":\"Kunde\"", printed.Lines("GetState -> ").Single());
@@ -119,7 +121,7 @@ namespace LabelCreator.Tests
                 var script = new[] { "Load {}", parameters, "SetText {\"Id\":\"labelFile\",\"Text\":\"ABC\"}", Command("StartExternalLabelEditorABC_de"),
                     "SetText {\"Id\":\"labelFile\",\"Text\":\"\"}", Command("StartExternalLabelEditorABC_de") };
 
-                var printed = RunOwnHost(program, script);
+                var printed = RunOwnHost(program, null, script);
                 var buttons = printed.Lines("addLabelToolbarButtonCallback: ");
                 Assert.Contains("\"command\":\"StartExternalLabelEditorABC_de\",\"image\":\"data:image/png;base64, ", buttons.First(n => n.Contains("\"labelId\":\"ABC_de\"")));
                 Assert.Equal(2, buttons.Count);
@@ -129,7 +131,7 @@ namespace LabelCreator.Tests
 
                 // With no program configured the button has no icon and the file goes to the system's
                 // default program (none is installed on a bare machine, so only the icon is checked).
-                printed = RunOwnHost(null, script.Take(3).ToArray());
+                printed = RunOwnHost(null, null, script.Take(3).ToArray());
                 Assert.All(printed.Lines("addLabelToolbarButtonCallback: "), n => Assert.Contains("\"image\":\"\"", n));
             }
         }
@@ -165,10 +167,15 @@ namespace LabelCreator.Tests
 
         // AppSettings cannot be changed at run time (Mono builds a new read-only copy on each read), so
         // the example host runs as its own process from a copy with its own ExampleHost.exe.config.
-        private static List<string> RunOwnHost(string editLabelCommandLine, params string[] lines)
+        private static List<string> RunOwnHost(string editLabelCommandLine, string settingsFile, params string[] lines)
         {
             var folder = Path.Combine(Path.GetTempPath(), "v3-host-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(folder, "data"));
+            Directory.CreateDirectory(Path.Combine(folder, "data", "AxLabelCreator"));
+            if (settingsFile != null)
+            {
+                File.Copy(settingsFile, Path.Combine(folder, "data", "AxLabelCreator", "LabelCreatorData.xml"));
+            }
+
             var bin = Path.GetDirectoryName(new Uri(typeof(ExampleHost.Program).Assembly.CodeBase).LocalPath);
             foreach (var file in new[] { "ExampleHost.exe", "LabelCreatorEdge.dll", "LabelCreatorLib.dll", "IgnoredWords.txt" })
             {

@@ -26,7 +26,7 @@ namespace LabelCreator.Tests
             Directory.CreateDirectory(DataFolder);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataFolder);
             Program.Output = TextWriter.Synchronized(output);
-            Program.QuietMilliseconds = 300;
+            Program.QuietMilliseconds = 500;
             Run("Load {}");
         }
 

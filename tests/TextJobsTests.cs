@@ -143,22 +143,6 @@ namespace LabelCreator.Tests
         }
 
         [Fact]
-        public void LoadingAHistoryItemAlsoClearsTextsItHoldsAsEmpty()
-        {
-            var group = new LabelCreator.Utils.TextParameterGroup();
-            var prefix = new LabelCreator.Utils.TextParameter("Prefix") { Text = "Cust" };
-            var postfix = new LabelCreator.Utils.TextParameter("Postfix") { Text = "Id" };
-            group.AddTextParameter(prefix);
-            group.AddTextParameter(postfix);
-            var item = new LabelCreator.Data.LabelCreatorText();
-            item.SetValue("prefix", null);
-
-            group.LoadLabelCreatorText(item);
-            Assert.Null(prefix.Text);
-            Assert.Equal("Id", postfix.Text);
-        }
-
-        [Fact]
         public void ComboTextsKeepTheirOwnHistoryLists()
         {
             foreach (var id in new[] { "prefix", "postfix", "labelPrefix", "description" })

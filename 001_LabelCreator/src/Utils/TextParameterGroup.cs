@@ -52,7 +52,8 @@ namespace LabelCreator.Utils
                 foreach (var textParameter in parameters)
                 {
                     loaded.Add(textParameter);
-                    if (labelCreatorText.Values.ContainsKey(textParameter.Id))
+                    // A null is no value: an item recorded before a text was set leaves that text.
+                    if (labelCreatorText.GetValue(textParameter.Id) != null)
                     {
                         textParameter.LoadText(labelCreatorText.GetValue(textParameter.Id));
                     }
