@@ -13,12 +13,13 @@ namespace LabelCreator.Utils
         private bool caseSensitive;
         private string[] searchWords;
 
-        internal SearchTextWords()
-        {
-        }
-
         public int Search(string text)
         {
+            if (this.searchWords.Length == 0)
+            {
+                return -1;
+            }
+
             string[] words = this.GetWords(text);
             int best = -1;
             for (int start = 0; start + this.searchWords.Length <= words.Length; start++)
@@ -35,12 +36,7 @@ namespace LabelCreator.Utils
                 }
             }
 
-            if (this.searchWords.Length == 0 || best > this.searchWords.Length)
-            {
-                return -1;
-            }
-
-            return best;
+            return best > this.searchWords.Length ? -1 : best;
         }
 
         public void SetSearchParameters(LabelSearchParameters parameters, string searchString)
