@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using LabelCreator.Models;
 using LabelCreator.TextTransformers;
 using LabelCreator.Utils;
 using Xunit;
@@ -13,6 +14,13 @@ namespace LabelCreator.Tests
         private static readonly byte[] Key = Enumerable.Range(1, 32).Select(n => (byte)n).ToArray();
         private static readonly byte[] OtherKey = Enumerable.Range(2, 32).Select(n => (byte)n).ToArray();
         private static readonly byte[] Iv = Enumerable.Range(100, 16).Select(n => (byte)n).ToArray();
+
+        [Fact]
+        public void PatternAndWordCountChangeBeforeAnyTextGiveAnEmptyResult()
+        {
+            var model = new CamelTextTransformationModel { WordsCount = 2, Pattern = "[^a-z ]" };
+            Assert.Equal(string.Empty, model.Result);
+        }
 
         [Fact]
         public void EncryptDecryptRoundTripsStringsAndBytes()

@@ -56,11 +56,11 @@ namespace ExampleHost
 
             var space = line.IndexOf(' ');
             var method = space < 0 ? line : line.Substring(0, space);
-            var json = space < 0 ? "null" : line.Substring(space + 1);
+            var json = space < 0 ? null : line.Substring(space + 1);
             object result;
             try
             {
-                var input = ToFrontEnd(new JavaScriptSerializer().DeserializeObject(json));
+                var input = json == null ? null : ToFrontEnd(new JavaScriptSerializer().DeserializeObject(json));
                 if (method == "Load")
                 {
                     var callbacks = (IDictionary<string, object>)(input as ExpandoObject ?? new ExpandoObject());

@@ -16,7 +16,7 @@ namespace LabelCreator.Utils
     public class TextParameter : IText, ITextValueId
     {
         private readonly TextChangedHandler textChangedHandler;
-        private string textValue;
+        private string textValue = string.Empty;
 
         public event TextModifiedHandler TextModifing;
         public event TextModifiedHandler TextModified;
