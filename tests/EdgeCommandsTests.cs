@@ -211,16 +211,7 @@ namespace LabelCreator.Tests
 
             public LoadedLabelFile()
             {
-                var files = Path.Combine(Metadata, "Pkg", "Mdl", "AxLabelFile");
-                Directory.CreateDirectory(Path.Combine(Metadata, "Pkg", "Descriptor"));
-                File.WriteAllText(Path.Combine(Metadata, "Pkg", "Descriptor", "Mdl.xml"), "<AxModelInfo><Name>Mdl</Name><Layer>8</Layer></AxModelInfo>");
-                foreach (var (lang, text) in new[] { ("en-US", "Customer name"), ("de", "Kundenname") })
-                {
-                    Directory.CreateDirectory(Path.Combine(files, "LabelResources", lang));
-                    File.WriteAllText(Path.Combine(files, $"ABC_{lang}.xml"), $"<AxLabelFile><Name>ABC_{lang}</Name><LabelContentFileName>ABC.{lang}.label.txt</LabelContentFileName><LabelFileId>ABC</LabelFileId><Language>{lang}</Language></AxLabelFile>");
-                    File.WriteAllText(Path.Combine(files, "LabelResources", lang, $"ABC.{lang}.label.txt"), $"CustomerName={text}\n");
-                }
-
+                HostSession.WriteLabelFiles(Metadata, "Pkg", "Mdl", 8, "ABC", ("en-US", "CustomerName=Customer name\n"), ("de", "CustomerName=Kundenname\n"));
                 OldParameters = HostSession.Run("GetParameters {}").Lines("GetParameters -> ").Single().Substring("GetParameters -> ".Length);
                 Loaded = HostSession.Run("SetParameters " + WithPath(OldParameters, Metadata, new string[0]), "SetText {\"Id\":\"labelFile\",\"Text\":\"ABC\"}");
             }

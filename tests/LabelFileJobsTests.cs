@@ -21,22 +21,8 @@ namespace LabelCreator.Tests
 
         public LabelFileJobsTests()
         {
-            var model = Path.Combine(metadata, "V2Pkg", "V2Model", "AxLabelFile");
-            Directory.CreateDirectory(Path.Combine(metadata, "V2Pkg", "Descriptor"));
-            File.WriteAllText(Path.Combine(metadata, "V2Pkg", "Descriptor", "V2Model.xml"),
-                "<?xml version=\"1.0\" encoding=\"utf-8\"?><AxModelInfo xmlns:i=\"http://www.w3.org/2001/XMLSchema-instance\"><Name>V2Model</Name><Layer>14</Layer></AxModelInfo>");
-            foreach (var language in new[] { "en-US", "de" })
-            {
-                Directory.CreateDirectory(Path.Combine(model, "LabelResources", language));
-                File.WriteAllText(Path.Combine(model, "VTF_" + language + ".xml"),
-                    $"<?xml version=\"1.0\" encoding=\"utf-8\"?><AxLabelFile><Name>VTF_{language}</Name><LabelContentFileName>VTF.{language}.label.txt</LabelContentFileName><LabelFileId>VTF</LabelFileId><Language>{language}</Language></AxLabelFile>");
-            }
-
-            File.WriteAllText(LabelsFile("en-US"), EnglishLabels);
-            File.WriteAllText(LabelsFile("de"), "VTF11=Kundenkonto\nVTF12=Auftrag\n");
-
-            var printed = HostSession.Run("GetParameters {}");
-            originalParameters = (Dictionary<string, object>)new JavaScriptSerializer().DeserializeObject(printed.Lines("GetParameters -> ").Single().Substring("GetParameters -> ".Length));
+            HostSession.WriteLabelFiles(metadata, "V2Pkg", "V2Model", 14, "VTF", ("en-US", EnglishLabels), ("de", "VTF11=Kundenkonto\nVTF12=Auftrag\n"));
+            originalParameters = (Dictionary<string, object>)HostSession.Run("GetParameters {}").Result("GetParameters");
             HostSession.Run(SetParameters(metadata, "LabelIdGeneratorAuto"), "SetText {\"Id\":\"text\",\"Text\":\"\"}");
         }
 

@@ -17,10 +17,7 @@ namespace LabelCreator.Tests
 
         private static string SetText(string id, string text) => "SetText {\"Id\":\"" + id + "\",\"Text\":" + HostSession.Json(text) + "}";
 
-        private static object Result(List<string> printed, string method) =>
-            Serializer.DeserializeObject(printed.Lines(method + " -> ").Last().Substring(method.Length + 4));
-
-        private static Dictionary<string, object> GetParameters() => (Dictionary<string, object>)Result(HostSession.Run("GetParameters {}"), "GetParameters");
+        private static Dictionary<string, object> GetParameters() => (Dictionary<string, object>)HostSession.Run("GetParameters {}").Result("GetParameters");
 
         private static string SetParameters(Dictionary<string, object> parameters) => "SetParameters " + Serializer.Serialize(parameters);
 
@@ -48,7 +45,7 @@ namespace LabelCreator.Tests
 
         /// <summary>Control id to text, from GetState.</summary>
         private static Dictionary<string, string> State() =>
-            ((object[])Result(HostSession.Run("GetState {}"), "GetState")).Cast<Dictionary<string, object>>().ToDictionary(n => (string)n["Id"], n => (string)n["Text"]);
+            ((object[])HostSession.Run("GetState {}").Result("GetState")).Cast<Dictionary<string, object>>().ToDictionary(n => (string)n["Id"], n => (string)n["Text"]);
 
         /// <summary>Control id to the last text sent through textControlsCallBack.</summary>
         private static Dictionary<string, string> Reported(List<string> printed)
@@ -148,7 +145,7 @@ namespace LabelCreator.Tests
             foreach (var id in new[] { "prefix", "postfix", "labelPrefix", "description" })
             {
                 HostSession.Run(SetText(id, id + " A"), SetText(id, id + " B"), SetText(id, id + " A"));
-                var list = ((object[])Result(HostSession.Run("GetDropDownList " + HostSession.Json(id + "-history-list-box")), "GetDropDownList")).Cast<string>().ToList();
+                var list = ((object[])HostSession.Run("GetDropDownList " + HostSession.Json(id + "-history-list-box")).Result("GetDropDownList")).Cast<string>().ToList();
                 Assert.Equal(new[] { id + " A", id + " B" }, list.Take(2));
                 Assert.Single(list, id + " A");
             }
@@ -177,9 +174,9 @@ namespace LabelCreator.Tests
         [Fact]
         public void GeneratorListNamesThreeAndTheChosenOneMakesTheId()
         {
-            var names = ((object[])Result(HostSession.Run("GetLabelIdgeneratorList {}"), "GetLabelIdgeneratorList")).Cast<Dictionary<string, object>>().Select(n => n["Name"]);
+            var names = ((object[])HostSession.Run("GetLabelIdgeneratorList {}").Result("GetLabelIdgeneratorList")).Cast<Dictionary<string, object>>().Select(n => n["Name"]);
             Assert.Equal(new[] { "LabelIdGeneratorAuto", "LabelIdGeneratorFromText", "LabelIdGeneratorSerial" }, names);
-            Assert.Equal(new object[] { "Auto detect", "Camel case", "Serial" }, Result(HostSession.Run("GetDropDownList \"settings-LabelIdGenerator-list-box\""), "GetDropDownList"));
+            Assert.Equal(new object[] { "Auto detect", "Camel case", "Serial" }, HostSession.Run("GetDropDownList \"settings-LabelIdGenerator-list-box\"").Result("GetDropDownList"));
 
             WithParameters(p => p["LabelIdGeneratorName"] = "LabelIdGeneratorSerial", () =>
             {

@@ -1,3 +1,4 @@
+using LabelCreator.Utils;
 using System;
 using System.Collections.Generic;
 using System.Web.Script.Serialization;
@@ -41,9 +42,7 @@ namespace LabelCreator.Data
         /// </summary>
         public string GetValue(string id)
         {
-            string value;
-            this.Values.TryGetValue(id, out value);
-            return value;
+            return this.Values.GetValueOrDefault(id);
         }
 
         public void SetValue(string id, string value)

@@ -52,10 +52,11 @@ namespace LabelCreator.Utils
                 foreach (var textParameter in parameters)
                 {
                     loaded.Add(textParameter);
-                    // A null is no value: an item recorded before a text was set leaves that text.
-                    if (labelCreatorText.GetValue(textParameter.Id) != null)
+                    // A missing value (an item saved without this text) leaves the text as it is.
+                    string value = labelCreatorText.GetValue(textParameter.Id);
+                    if (value != null)
                     {
-                        textParameter.LoadText(labelCreatorText.GetValue(textParameter.Id));
+                        textParameter.LoadText(value);
                     }
                 }
 
