@@ -1,6 +1,8 @@
+using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using LabelCreator.D365;
 using LabelCreator.Models;
 using LabelCreator.TextTransformers;
 using LabelCreator.Utils;
@@ -8,7 +10,7 @@ using Xunit;
 
 namespace LabelCreator.Tests
 {
-    /// <summary>Jobs 15 and 16: the library's public classes called directly.</summary>
+    /// <summary>Jobs 15 and 16, and the label file rules of job 4: the library's public classes called directly.</summary>
     public class LibraryTests
     {
         private static readonly byte[] Key = Enumerable.Range(1, 32).Select(n => (byte)n).ToArray();
@@ -51,6 +53,31 @@ namespace LabelCreator.Tests
         {
             Assert.Throws<System.ArgumentNullException>(() => EncryptDecrypt.EncryptStringToBytes(string.Empty, Key, Iv));
             Assert.Throws<System.ArgumentNullException>(() => EncryptDecrypt.EncryptBytes(new byte[] { 1 }, null, Iv));
+        }
+
+        [Fact]
+        public void LabelFileAddsOnlyNewIdsAndUpdatesALabelUnderItsNewId()
+        {
+            var path = Path.GetTempFileName();
+            File.WriteAllText(path, "ABC1=Customer\nABC2=Order\n");
+            try
+            {
+                var labelFile = new LabelFile { LabelFileId = "ABC" };
+                labelFile.LoadLabels(path);
+                labelFile.AddLabel("ABC1", "Other text");
+                Assert.Equal("ABC1=Customer\nABC2=Order\n", File.ReadAllText(path));
+
+                labelFile.UpdateLabel("ABC2", new AxLabel { LabelId = "ABC7", Text = "Sales order" });
+                Assert.Equal("ABC1=Customer\nABC7=Sales order\n", File.ReadAllText(path));
+                Assert.Equal("Sales order", labelFile.FindLabel("ABC7")?.Text);
+                Assert.False(labelFile.IsLabelIdExist("ABC2"));
+                Assert.True(labelFile.IsLabelTextExist("Sales order"));
+                Assert.Equal(7, labelFile.GetLastLabelIdNum("ABC"));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
 
         [Fact]

@@ -161,7 +161,11 @@ namespace LabelCreator.Tests
                 Assert.Contains("Kept over restart", File.ReadAllText(HostSession.SettingsFile));
 
                 HostSession.Run(SetText("prefix", "OtherPfx"), SetText("text", "Typed after close"));
-                HostSession.Run("Load {}");
+                // Another reader holds the file, so it can be read but not written, as a read-only file.
+                using (File.Open(HostSession.SettingsFile, FileMode.Open, FileAccess.Read, FileShare.Read))
+                {
+                    HostSession.Run("Load {}");
+                }
                 var state = State();
                 Assert.Equal("Kept over restart", state["text"]);
                 Assert.Equal("KeptPfx", state["prefix"]);

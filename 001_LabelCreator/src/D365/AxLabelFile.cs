@@ -16,8 +16,8 @@ namespace LabelCreator.D365
     {
         public Dictionary<string, AxLabel> Labels { get; set; } = new Dictionary<string, AxLabel>(StringComparer.OrdinalIgnoreCase);
         /// <summary>
-        /// Holds GetTextKey forms of every text that was added; it is not cleared when LoadLabels
-        /// replaces Labels.
+        /// Holds GetTextKey forms of every text that was added; LoadLabels starts it again with
+        /// Labels.
         /// </summary>
         private HashSet<string> LabelText { get; set; } = new HashSet<string>();
 
@@ -99,6 +99,8 @@ namespace LabelCreator.D365
             }
 
             Labels = new Dictionary<string, AxLabel>(StringComparer.OrdinalIgnoreCase);
+            LabelText.Clear();
+            LastLabelIdNum = null;
             using (var streamReader = new StreamReader(stream))
             {
                 ReadLabels(streamReader);
@@ -243,7 +245,8 @@ namespace LabelCreator.D365
         /// </summary>
         public void AddLabel(AxLabel label)
         {
-            if (!ValidateLabel(label))
+            // An id already in the file is left as it is, in memory and on disk.
+            if (!ValidateLabel(label) || IsLabelIdExist(label.LabelId))
             {
                 return;
             }
@@ -256,8 +259,8 @@ namespace LabelCreator.D365
         }
 
         /// <summary>
-        /// If found, the stored object is edited in place. The dictionary key stays at origLabelId
-        /// even if LabelId changes, and the whole file is rewritten.
+        /// If found, the stored object is edited in place and keyed again under its new LabelId,
+        /// replacing any other label with that id, and the whole file is rewritten.
         /// </summary>
         public void UpdateLabel(string origLabelId, AxLabel label)
         {            
@@ -267,6 +270,9 @@ namespace LabelCreator.D365
                 originalLabel.LabelId = label.LabelId;
                 originalLabel.Text = label.Text;
                 originalLabel.Description = label.Description;
+                Labels.Remove(origLabelId);
+                Labels.Remove(label.LabelId);
+                AddLabelInternal(originalLabel);
                 if (!String.IsNullOrEmpty(LabelFilename))
                 {
                     SaveAllLabelsToLabelFile();
@@ -337,7 +343,7 @@ namespace LabelCreator.D365
         }
 
         /// <summary>
-        /// Compares the last bytes with Environment.NewLine, reading one byte per character. On an
+        /// True when the last byte is a line feed, which ends both "\n" and "\r\n" lines. On an
         /// IOException it waits 1 s and tries up to 3 times, then returns false.
         /// </summary>
         private bool IsFileEndsOnNewLine()
@@ -354,14 +360,11 @@ namespace LabelCreator.D365
                     // Retry logic
                     using (var fileStream = File.Open(LabelFilename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                     {
-                        fileStream.Position = fileStream.Length - Environment.NewLine.Length;
+                        fileStream.Position = fileStream.Length - 1;
 
-                        if (Convert.ToChar(fileStream.ReadByte()) == Environment.NewLine[0])
+                        if (Convert.ToChar(fileStream.ReadByte()) == '\n')
                         {
-                            if (Environment.NewLine.Length == 1 || Convert.ToChar(fileStream.ReadByte()) == Environment.NewLine[1])
-                            {
-                                return true;
-                            }
+                            return true;
                         }
                     }
                 }

@@ -87,7 +87,7 @@ namespace LabelCreator.Models
 			try
 			{
 				XmlSerializer xmlSerializer = new XmlSerializer(typeof(LabelCreatorData));
-				using (FileStream fStream = new FileStream(configName, FileMode.Open))
+				using (FileStream fStream = new FileStream(configName, FileMode.Open, FileAccess.Read))
 				{
 					// LabelCreatorData is replaced only after deserialization succeeds; on a read
 					// or XML error the earlier data stays in place.

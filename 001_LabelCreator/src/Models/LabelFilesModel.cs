@@ -48,12 +48,16 @@ namespace LabelCreator.Models
         private void OnLabelFileIdLoaded(object sender, string text)
         {
             // The previous file id's watchers and entries are dropped first; LabelFilesUpdated is
-            // raised even when the new id is empty.
-            CleanLabelFiles();
-            if (!string.IsNullOrEmpty(text))
+            // raised even when the new id is empty. The watchers' lock keeps a reload out while
+            // the list changes.
+            lock (OnLabelFileChangedLock)
             {
-                LoadLabelFiles(text);
-                labelCreatorModel.LoadLabelFiles(LabelFiles);
+                CleanLabelFiles();
+                if (!string.IsNullOrEmpty(text))
+                {
+                    LoadLabelFiles(text);
+                    labelCreatorModel.LoadLabelFiles(LabelFiles);
+                }
             }
             LabelFilesUpdated?.Invoke(this);
         }
@@ -214,40 +218,45 @@ namespace LabelCreator.Models
 
         public void SaveLabel()
         {
-            if (LabelFiles == null || LabelFiles.Count <= 0) return;
-            var defaultLabel = labelCreatorModel.GetLabel();
-            var labels = labelCreatorModel.GetAxLabels();
-            if (defaultLabel == null || labels == null) return;
-
-            // Every file must accept its label before any file is written, so a save either
-            // touches all files or none.
-            if (LabelFiles.Any(n => !n.ValidateLabel(labels.GetValueOrDefault(n.Language, defaultLabel) ?? defaultLabel))) return;
-
-            var firstText = labels.FirstOrDefault().Value?.Text ?? string.Empty;
-            // True when every language text equals the first one, ignoring case; then each file
-            // gets the default text. E.g. "Customer" and "customer" give true. With no labels, Any
-            // is false, so this is true.
-            var clearText = !labels.Any(n => !firstText.Equals(n.Value.Text, StringComparison.CurrentCultureIgnoreCase));
-
-            var labelId = labelCreatorModel.LabelId;
-            // labelId keeps the id from before this overwrite, so files that already hold the old
-            // id get that entry updated to the new id rather than gaining a second entry.
-            if (!string.Equals(labelId, defaultLabel.LabelId)) labelCreatorModel.LabelId = defaultLabel.LabelId;
-            foreach (var labelFile in LabelFiles)
+            // Watcher reloads wait until every file is written, so none reads a half-written file
+            // or replaces the labels while they are checked and saved.
+            lock (OnLabelFileChangedLock)
             {
-                // A language with no entry, or a null entry, falls back to the default label.
-                var label = labels.GetValueOrDefault(labelFile.Language.ToUpperInvariant(), defaultLabel) ?? defaultLabel;
-                if (clearText) label.Text = defaultLabel.Text;
-                label.LabelId = defaultLabel.LabelId;
+                if (LabelFiles == null || LabelFiles.Count <= 0) return;
+                var defaultLabel = labelCreatorModel.GetLabel();
+                var labels = labelCreatorModel.GetAxLabels();
+                if (defaultLabel == null || labels == null) return;
 
-                if (labelFile.IsLabelIdExist(labelId)) labelFile.UpdateLabel(labelId, label);
-                else labelFile.AddLabel(label);
+                // Every file must accept its label before any file is written, so a save either
+                // touches all files or none.
+                if (LabelFiles.Any(n => !n.ValidateLabel(labels.GetValueOrDefault(n.Language, defaultLabel) ?? defaultLabel))) return;
+
+                var firstText = labels.FirstOrDefault().Value?.Text ?? string.Empty;
+                // True when every language text equals the first one, ignoring case; then each file
+                // gets the default text. E.g. "Customer" and "customer" give true. With no labels, Any
+                // is false, so this is true.
+                var clearText = !labels.Any(n => !firstText.Equals(n.Value?.Text, StringComparison.CurrentCultureIgnoreCase));
+
+                var labelId = labelCreatorModel.LabelId;
+                // labelId keeps the id from before this overwrite, so files that already hold the old
+                // id get that entry updated to the new id rather than gaining a second entry.
+                if (!string.Equals(labelId, defaultLabel.LabelId)) labelCreatorModel.LabelId = defaultLabel.LabelId;
+                foreach (var labelFile in LabelFiles)
+                {
+                    // A language with no entry, or a null entry, falls back to the default label.
+                    var label = labels.GetValueOrDefault(labelFile.Language.ToUpperInvariant(), defaultLabel) ?? defaultLabel;
+                    if (clearText) label.Text = defaultLabel.Text;
+                    label.LabelId = defaultLabel.LabelId;
+
+                    if (labelFile.IsLabelIdExist(labelId)) labelFile.UpdateLabel(labelId, label);
+                    else labelFile.AddLabel(label);
+                }
+
+                labelCreatorModel.IsLastLabelSerial = SerialLabelPrefixIdParser.IsLabelIdSerial(defaultLabel.LabelId, labelCreatorModel.LabelPrefix);
+                UpdateCurrentLabelIdExist();
+                UpdateCurrentLabelTextExist();
+                OnLabelSaved(defaultLabel);
             }
-
-            labelCreatorModel.IsLastLabelSerial = SerialLabelPrefixIdParser.IsLabelIdSerial(defaultLabel.LabelId, labelCreatorModel.LabelPrefix);
-            UpdateCurrentLabelIdExist();
-            UpdateCurrentLabelTextExist();
-            OnLabelSaved(defaultLabel);
         }
 
         private void OnLabelSaved(AxLabel label)

@@ -113,7 +113,7 @@ namespace LabelCreator.Utils
             // a metadata model; names are compared without regard to case.
             var processedLabelFiles = new HashSet<string>(StringComparer.InvariantCultureIgnoreCase);
 
-            SearchLabelFiles(labels, searchText, approximatelyResults, processedLabelFiles);
+            SearchLabelFiles(labels, searchText, approximatelyResults, processedLabelFiles, worker);
 
             if (cancellationToken.IsCancellationRequested ||
                 worker.CancellationPending)
@@ -132,7 +132,7 @@ namespace LabelCreator.Utils
                             StringComparison.InvariantCultureIgnoreCase))
                     .Select(axLabelFile => axLabelFile.GetLabelFile(_metadata.PathToMetadata, model));
 
-                SearchLabelFiles(axLabelFiles, searchText, approximatelyResults, processedLabelFiles);
+                SearchLabelFiles(axLabelFiles, searchText, approximatelyResults, processedLabelFiles, worker);
             }
 
             if (!cancellationToken.IsCancellationRequested &&
@@ -158,25 +158,29 @@ namespace LabelCreator.Utils
             return new SearchText();
         }
 
+        /// <summary>
+        /// The worker is the one running this search, so a newer Search, which replaces the
+        /// fields, still stops it.
+        /// </summary>
         private void SearchLabelFiles(IEnumerable<LabelFile> labelFilesToSearch, ISearchText searchText, LabelSearchResults approximatelyResults, 
-            HashSet<string> processedLabelFiles)
+            HashSet<string> processedLabelFiles, BackgroundWorker worker)
         {
             foreach (var labelFile in labelFilesToSearch.Where(n=>!processedLabelFiles.Contains(n.LabelFilename)))
             {
                 if (cancellationToken.IsCancellationRequested ||
-                    backgroundWorker.CancellationPending)
+                    worker.CancellationPending)
                     return;
 
-                SearchLabelFile(labelFile, searchText, approximatelyResults, processedLabelFiles);
+                SearchLabelFile(labelFile, searchText, approximatelyResults, processedLabelFiles, worker);
                 processedLabelFiles.Add(labelFile.LabelFilename);
             }
         }
 
         private void SearchLabelFile(LabelFile labelFile, ISearchText searchText, LabelSearchResults approximatelyResults,
-            HashSet<string> processedLabelFiles)
+            HashSet<string> processedLabelFiles, BackgroundWorker worker)
         {
             foreach (var label in labelFile.Labels.Values.Where(n =>
-                !cancellationToken.IsCancellationRequested && !backgroundWorker.CancellationPending))
+                !cancellationToken.IsCancellationRequested && !worker.CancellationPending))
             {
                 // The label id is searched only when the text does not match at all, and only if
                 // DoNotSearchLabelId is off.

@@ -1200,12 +1200,12 @@ namespace LabelCreator.ViewModels
             this.camelTextTransformationModel.ClearReplcaseCharsTable();
             this.camelTextTransformationModel.ClearIgnoredWordsTable();
             
-            foreach (string fileName in parameters.ReplaceCharsTableFileNames)
+            foreach (string fileName in parameters.ReplaceCharsTableFileNames ?? new string[0])
             {
                 this.camelTextTransformationModel.LoadReplcaseCharsTableFromFile(fileName);
             }
 
-            foreach (string fileName in parameters.IgnoredWordsTableFileNames)
+            foreach (string fileName in parameters.IgnoredWordsTableFileNames ?? new string[0])
             {
                 this.camelTextTransformationModel.LoadIgnoredWordsTableFromFile(fileName);
             }
