@@ -95,7 +95,8 @@ namespace LabelCreator.Tests
                     Assert.Contains("messageCallBack: {\"messageType\":\"SetLanguageButtonText\",\"id\":\"text-lang\",\"value\":\"*\"}", printed);
                     Assert.Equal("GetDropDownList -> [{\"selected\":true,\"text\":\"de\"},{\"selected\":true,\"text\":\"en-US\"}]", printed.Lines("GetDropDownList -> ").Single());
 
-                    printed = HostSession.Run(Command($"AddTextControlLanguage {editId} de"), Command($"RemoveLabelTextEditor {editId}"),
+                    // The editor id is matched without regard to case.
+                    printed = HostSession.Run(Command($"AddTextControlLanguage {editId.ToUpperInvariant()} de"), Command($"RemoveLabelTextEditor {editId}"),
                         "GetDropDownList \"text\"", $"GetDropDownList {HostSession.Json(editId)}");
                     Assert.Contains($"messageCallBack: {{\"messageType\":\"RemoveLabelTextEditor\",\"editId\":\"{editId}\"}}", printed);
                     Assert.Equal(new[] { "GetDropDownList -> [{\"selected\":true,\"text\":\"de\"},{\"selected\":true,\"text\":\"en-US\"}]", "GetDropDownList -> null" },

@@ -34,7 +34,7 @@ namespace LabelCreatorEdge.Models
 
         private LanguageBigButton FindButtonInternal(string buttonId)
         {
-            return buttons.FirstOrDefault(n => string.Equals(n.Id, buttonId));
+            return buttons.FirstOrDefault(n => string.Equals(n.Id, buttonId, StringComparison.InvariantCultureIgnoreCase));
         }
 
         /// <summary>
@@ -98,6 +98,11 @@ namespace LabelCreatorEdge.Models
             {
                 buttons.Remove(button);
                 button.LanguageLabelModified -= Button_LanguageLabelModified;
+                // Its languages leave the map, so no later move reaches the removed button.
+                foreach (var key in languages.Where(n => n.Value == button).Select(n => n.Key).ToList())
+                {
+                    languages.Remove(key);
+                }
             }
         }
 
@@ -136,7 +141,8 @@ namespace LabelCreatorEdge.Models
 
             // only allow a single language
             var key = LanguageKey(language);
-            if (languages.TryGetValue(key, out var lbButton))
+            // A language the button already owns stays where it is.
+            if (languages.TryGetValue(key, out var lbButton) && lbButton != button)
             {
                 // Remove the language from the existing button.
                 lbButton?.RemoveLanguage(key);

@@ -12,6 +12,7 @@ using LabelCreatorEdge.Utils;
 using LabelCreatorEdge.ViewModels;
 using LabelCreatorLib.Utils;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -74,6 +75,8 @@ namespace LabelCreatorEdge.Views
         bool newLabelTextExistValue;
         int lockCurrentLabelTextExistUpdate;
         object lockLockControlsTextUpdate = new object();
+        readonly ConcurrentQueue<object> setTextQueue = new ConcurrentQueue<object>();
+        readonly object setTextLock = new object();
         int lockUpdate;
 
         public MainFormViewEdge(IServiceProvider serviceProvider)
@@ -88,7 +91,7 @@ namespace LabelCreatorEdge.Views
             MainFormViewModel = serviceProvider.GetRequiredService<MainFormViewModel>();
             MainFormViewModel.LabelFileLoaded += MainFormViewModel_OnLabelFileLoaded;
             MainFormViewModel.LabelFileUnLoaded += MainFormViewModel_OnLabelFileUnLoaded;
-            MainFormViewModel.LabelFileLoadError += (sender, message) => Error(message);
+            MainFormViewModel.LabelFileLoadError += MainFormViewModel_LabelFileLoadError;
             MainFormViewModel.LabelFilesUpdated += MainFormViewModel_LabelFilesUpdated;
             MainFormViewModel.LabelSaved += MainFormViewModel_LabelSaved;
             MainFormViewModel.LabelLineChanged += MainFormViewModel_LabelLineChanged;
@@ -103,6 +106,11 @@ namespace LabelCreatorEdge.Views
 
             commands = new Commands();
             commands.InitializeServisesCommands(serviceProvider);
+        }
+
+        private void MainFormViewModel_LabelFileLoadError(object sender, string message)
+        {
+            Error(message);
         }
 
         private void MainFormViewModel_OnClearSearchResults(object sender)
@@ -743,24 +751,30 @@ namespace LabelCreatorEdge.Views
             var wargs = new { id, text, textControl };
             // With the static flag set, the text is applied on a BackgroundWorker thread. That is
             // why the update lock below is guarded by a lock object. With the flag cleared, the
-            // same handler runs on the calling thread.
+            // same handler runs on the calling thread. Texts wait in a queue, and each run applies
+            // the oldest one, so they are applied one at a time in the order they came.
+            setTextQueue.Enqueue(wargs);
             if (runSetTextInbackground)
             {
-                worker.RunWorkerAsync(wargs);
+                worker.RunWorkerAsync();
             }
             else
             {
-                SetControlTextWorker(worker, new DoWorkEventArgs(wargs));
+                SetControlTextWorker(worker, new DoWorkEventArgs(null));
             }
         }
 
         private void SetControlTextWorker(object sender, DoWorkEventArgs e)
         {
-            // The worker argument is an anonymous object read through dynamic. Its member names
+            // The queued text is an anonymous object read through dynamic. Its member names
             // must match id, text and textControl exactly, because the compiler does not check
             // them here.
-            dynamic args = e.Argument;
-            SetControlText(args.id, args.text, args.textControl);
+            lock (setTextLock)
+            {
+                setTextQueue.TryDequeue(out object argument);
+                dynamic args = argument;
+                SetControlText(args.id, args.text, args.textControl);
+            }
         }
 
         private void SetControlText(string id, string text, IElectronTextControl textControl)
@@ -1066,7 +1080,7 @@ namespace LabelCreatorEdge.Views
             {
                 MainFormViewModel.LabelFileLoaded -= MainFormViewModel_OnLabelFileLoaded;
                 MainFormViewModel.LabelFileUnLoaded -= MainFormViewModel_OnLabelFileUnLoaded;
-                MainFormViewModel.LabelFileLoadError -= (sender, message) => Error(message);
+                MainFormViewModel.LabelFileLoadError -= MainFormViewModel_LabelFileLoadError;
                 MainFormViewModel.LabelFilesUpdated -= MainFormViewModel_LabelFilesUpdated;
                 MainFormViewModel.LabelSaved -= MainFormViewModel_LabelSaved;
                 MainFormViewModel.LabelLineChanged -= MainFormViewModel_LabelLineChanged;
