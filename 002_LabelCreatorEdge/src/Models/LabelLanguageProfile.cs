@@ -137,9 +137,9 @@ namespace LabelCreatorEdge.Models
         }
 
         /// <summary>
-        /// Returns null for a null or empty id. Otherwise returns d&lt;bool, string&gt; pairs with
-        /// the selected languages first, each group in alphabetical order. Example: with languages
-        /// de, en-us, fr and fr, de selected, the result is de, fr (selected), then en-us.
+        /// Returns null for a null or empty id. Otherwise returns SelectableItem&lt;bool, string&gt;
+        /// pairs with the selected languages first, each group in alphabetical order. Example: with
+        /// languages de, en-us, fr and fr, de selected, the result is de, fr (selected), then en-us.
         /// </summary>
         internal object[] GetLanguageButtonLanguageList(string buttonId)
         {
@@ -150,13 +150,12 @@ namespace LabelCreatorEdge.Models
 
             List<string> selectedLanguages = this.LanguageBigButtons.GetButtonLanguages(buttonId).ToList();
             // A language counts as selected if it matches the button's list, ignoring case.
-            IEnumerable<d<bool, string>> ll = this.LanguageBigButtons.GetLanguages()
-                .Select(n => new d<bool, string>(selectedLanguages.FirstOrDefault(y => string.Equals(n, y, StringComparison.InvariantCultureIgnoreCase)) != null, n))
+            IEnumerable<SelectableItem<bool, string>> languages = this.LanguageBigButtons.GetLanguages()
+                .Select(n => new SelectableItem<bool, string>(selectedLanguages.FirstOrDefault(y => string.Equals(n, y, StringComparison.InvariantCultureIgnoreCase)) != null, n))
                 .OrderBy(o => o.text).ToList();
 
             // Concat keeps the sorted order within each group.
-            object[] sortedArray = ll.Where(n => n.selected).Concat(ll.Where(n => !n.selected)).ToArray();
-            return sortedArray;
+            return languages.Where(n => n.selected).Concat(languages.Where(n => !n.selected)).ToArray();
         }
 
         /// <summary>
