@@ -164,7 +164,7 @@ namespace LabelCreator.D365
 
             if(!LabelText.Contains(labelTextKey))
             {
-                LabelText.Add(GetTextKey(label.Text));
+                LabelText.Add(labelTextKey);
             }
 
             // Reset seial label ids, if only load / import labels in to collection
@@ -348,7 +348,7 @@ namespace LabelCreator.D365
         /// </summary>
         private bool IsFileEndsOnNewLine()
         {
-            if (new System.IO.FileInfo(LabelFilename).Length == 0)
+            if (new FileInfo(LabelFilename).Length == 0)
             {
                 return true;
             }

@@ -31,11 +31,11 @@ namespace LabelCreator.LabelCreatorServices
 
             // Lazy delays building LabelSearch until the first search runs.
             labelSearch = new Lazy<LabelSearch>(() => new LabelSearch(_metadata));
-            TextParameter camelTextTransformationControlViewModel;
+            TextParameter textParameter;
             // If there is no "Text" parameter, loading text never triggers a search.
-            if (_camelTextTransformationModel.GetTextParameters().TryGetValue("Text", out camelTextTransformationControlViewModel))
+            if (_camelTextTransformationModel.GetTextParameters().TryGetValue("Text", out textParameter))
             {
-                camelTextTransformationControlViewModel.TextLoaded += (sender, newtext) => FindCurrentTextLabel(false);
+                textParameter.TextLoaded += (sender, newtext) => FindCurrentTextLabel(false);
             }
 
             _labelFilesModel.LabelFilesUpdated += (sender) =>

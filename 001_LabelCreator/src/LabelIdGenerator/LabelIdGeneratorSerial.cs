@@ -11,7 +11,7 @@ namespace LabelCreator.LabelIdGenerator
         /// </summary>
         public const int CurrentIndex = 0;
 
-        public string GenerateLabelId(System.Collections.Generic.IDictionary<string, object> parameters)
+        public string GenerateLabelId(IDictionary<string, object> parameters)
         {
             if (parameters == null)
                 return string.Empty;

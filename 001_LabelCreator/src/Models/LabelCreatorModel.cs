@@ -32,7 +32,7 @@ namespace LabelCreator.Models
     public LabelCreatorModel(IServiceProvider serviceProvider)
     {
       this.CamelTextTransformationModel = serviceProvider.GetRequiredService<CamelTextTransformationModel>();
-      this.CamelTextTransformationModel.ResultChanged += this.CamelTextResultChanged; ;
+      this.CamelTextTransformationModel.ResultChanged += this.CamelTextResultChanged;
       this.CamelTextTransformationModel.TextChanged += this.CamelTextTextChanged;
 
       // Only the prefix and the description keep an input history here.

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime;
 
 namespace LabelCreator.Models
 {
@@ -162,35 +161,35 @@ namespace LabelCreator.Models
             if (string.IsNullOrEmpty(labelFileName)) return;
             // The watcher filter is this exact file name, so only writes or renames of this file
             // raise events.
-            var folderName = Path.GetFileName(labelFileName);
-            if (string.IsNullOrEmpty(folderName)) return;
+            var fileName = Path.GetFileName(labelFileName);
+            if (string.IsNullOrEmpty(fileName)) return;
             var watcher = new FileSystemWatcher();
             watchers.Add(watcher);
             watcher.Path = Path.GetDirectoryName(labelFileName);
             watcher.NotifyFilter = NotifyFilters.LastWrite | NotifyFilters.FileName;
-            watcher.Filter = folderName;
-            watcher.Changed += new FileSystemEventHandler(OnLabelFileChanged);
+            watcher.Filter = fileName;
+            watcher.Changed += OnLabelFileChanged;
             watcher.EnableRaisingEvents = true;
         }
 
         private void RemoveFileWatcher(string labelFileName)
         {
             if (string.IsNullOrEmpty(labelFileName)) return;
-            var folderName = Path.GetFileName(labelFileName);
-            if (string.IsNullOrEmpty(folderName)) return;
+            var fileName = Path.GetFileName(labelFileName);
+            if (string.IsNullOrEmpty(fileName)) return;
             // Watchers are matched by file name only, ignoring case and folder; the first match is
             // removed.
-            var fileLock = watchers.FindIndex(n => n.Filter.Equals(folderName, StringComparison.InvariantCultureIgnoreCase));
-            if (fileLock < 0) return;
-            var watcher = watchers[fileLock];
+            var watcherIndex = watchers.FindIndex(n => n.Filter.Equals(fileName, StringComparison.InvariantCultureIgnoreCase));
+            if (watcherIndex < 0) return;
+            var watcher = watchers[watcherIndex];
             if (watcher == null) return;
-            watchers.RemoveAt(fileLock);
+            watchers.RemoveAt(watcherIndex);
             watcher.EnableRaisingEvents = false;
             watcher.Dispose();
         }
 
         private static object OnLabelFileChangedLock = new object();
-        private void OnLabelFileChanged(object source, System.IO.FileSystemEventArgs e)
+        private void OnLabelFileChanged(object source, FileSystemEventArgs e)
         {
             try
             {
@@ -198,7 +197,6 @@ namespace LabelCreator.Models
                 // only one reload run at a time.
                 lock (OnLabelFileChangedLock)
                 {
-                    var watcher = (FileSystemWatcher)source;
                     var labelFile = LabelFiles.FirstOrDefault(n => n.LabelFilename.Equals(e.FullPath, StringComparison.InvariantCultureIgnoreCase));
                     if (labelFile == null) return;
                     // The file can be gone by the time the event is handled, e.g. after a delete

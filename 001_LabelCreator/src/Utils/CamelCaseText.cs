@@ -23,8 +23,7 @@ namespace LabelCreator.Utils
         /// </summary>
         public static string GetCamlCaseText(string sourceText, string pattern, int wordsCount)
         {
-            var CamelText = new CamelCaseText(sourceText, pattern, wordsCount);
-            return CamelText.Text;
+            return new CamelCaseText(sourceText, pattern, wordsCount).Text;
         }
     }
 }

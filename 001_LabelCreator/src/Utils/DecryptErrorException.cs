@@ -8,7 +8,7 @@ namespace LabelCreator.Utils
         /// <summary>
         /// Wraps the underlying failure, such as a padding error from the decryptor.
         /// </summary>
-        public DecryptErrorException(Exception innerExcepion) : base("Decrypt error", innerExcepion) { }
+        public DecryptErrorException(Exception innerException) : base("Decrypt error", innerException) { }
 
         public DecryptErrorException() : base("Decrypt error") { }
     }

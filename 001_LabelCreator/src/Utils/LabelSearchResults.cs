@@ -10,10 +10,10 @@ namespace LabelCreator.Utils
     /// </summary>
     class LabelSearchFileLabels
     {
-        private readonly LabelCreator.D365.LabelFile labelFile;
+        private readonly LabelFile labelFile;
         private readonly Dictionary<int, IList<AxLabel>> labels;
 
-        internal LabelSearchFileLabels(LabelCreator.D365.LabelFile labelFile)
+        internal LabelSearchFileLabels(LabelFile labelFile)
         {
             this.labelFile = labelFile;
             this.labels = new Dictionary<int, IList<AxLabel>>();
@@ -57,7 +57,7 @@ namespace LabelCreator.Utils
         private readonly IDictionary<int, HashSet<string>> index = new Dictionary<int, HashSet<string>>();
         private readonly HashSet<string> excludedFiles = new HashSet<string>();
 
-        internal void AddLabel(LabelCreator.D365.LabelFile labelFile, int searchResult, AxLabel label)
+        internal void AddLabel(LabelFile labelFile, int searchResult, AxLabel label)
         {
             // Once a file is excluded, later hits from it are ignored.
             if (this.excludedFiles.Contains(labelFile.LabelFilename))
@@ -66,7 +66,7 @@ namespace LabelCreator.Utils
             AddLabelTolabels(labelFile, searchResult, label);
         }
 
-        private void AddLabelFileToIndex(LabelCreator.D365.LabelFile labelFile, int searchResult)
+        private void AddLabelFileToIndex(LabelFile labelFile, int searchResult)
         {
             HashSet<string> fileNames;
             if (!this.index.TryGetValue(searchResult, out fileNames))
@@ -77,7 +77,7 @@ namespace LabelCreator.Utils
             fileNames.Add(labelFile.LabelFilename);
         }
 
-        private void AddLabelTolabels(LabelCreator.D365.LabelFile labelFile, int searchResult, AxLabel label)
+        private void AddLabelTolabels(LabelFile labelFile, int searchResult, AxLabel label)
         {
             LabelSearchFileLabels file;
             if (!this.fileLabels.TryGetValue(labelFile.LabelFilename, out file))
@@ -114,7 +114,7 @@ namespace LabelCreator.Utils
         /// <summary>
         /// Removes the file from both maps and blocks it for the rest of this search.
         /// </summary>
-        internal void ExcludeLabelFile(LabelCreator.D365.LabelFile labelFile)
+        internal void ExcludeLabelFile(LabelFile labelFile)
         {
             if (this.excludedFiles.Contains(labelFile.LabelFilename))
                 return;

@@ -1,6 +1,4 @@
-using LabelCreator.Controls;
-using LabelCreator.Models;
-using LabelCreator.LabelIdGenerator;
+using LabelCreator.Data;
 using System.Collections.Generic;
 
 namespace LabelCreator.ViewModels
@@ -8,7 +6,7 @@ namespace LabelCreator.ViewModels
     /// <summary>
     /// Handlers that pass LabelCreatorData objects and the label list between parts of the app.
     /// </summary>
-    public delegate void GetLabelCreatorDataHandler(object sender, Data.LabelCreatorData data);
-    public delegate void SetLabelCreatorDataHandler(object sender, Data.LabelCreatorData data);
+    public delegate void GetLabelCreatorDataHandler(object sender, LabelCreatorData data);
+    public delegate void SetLabelCreatorDataHandler(object sender, LabelCreatorData data);
     public delegate void LabelsListUpdatedHandler(object sender, IList<string> labelList);
 }

@@ -1577,7 +1577,7 @@ namespace LabelCreator.ViewModels
             // Revision 1800 gives ten days after the base plus 3600 seconds, which is one hour
             // into that day.
             DateTime date = new DateTime(2000, 1, 1).AddDays(version.Build).AddSeconds(version.Revision * 2);
-            string fileVersion = System.Diagnostics.FileVersionInfo.GetVersionInfo(assem.Location).FileVersion;
+            string fileVersion = FileVersionInfo.GetVersionInfo(assem.Location).FileVersion;
 
             return $"Build: {fileVersion} ({date})";
         }
