@@ -77,7 +77,7 @@ namespace LabelCreator.Models
 			set => SetPattern(value);
 		}
 
-		private string pattern = @"[^a-zA-Z0-9 ]";
+		private string pattern = DefaultPattern;
 
 		/// <summary>
 		/// Words count to camel case

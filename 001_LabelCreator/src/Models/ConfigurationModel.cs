@@ -28,7 +28,7 @@ namespace LabelCreator.Models
 		/// <value>
 		/// The name of the configuration.
 		/// </value>
-		public string ConfigName { get; set; } = "LabelCreatorData.xml";
+		public string ConfigName { get; set; } = DefaultConfigName;
 
 		/// <summary>
 		/// Saves the configuration to the file.

@@ -140,7 +140,7 @@ namespace LabelCreatorEdge.ViewModels
 
             // Saved under "LabelLanguages.LabelTextEditors". SetLabelCreatorData reads the same
             // path.
-            string path = string.Join(".", new[] { "LabelLanguages", LabelLanguageViewModel.LabelTextEditors });
+            string path = string.Join(".", new[] { LabelLanguageProfiles.LabelLanguages, LabelLanguageViewModel.LabelTextEditors });
             foreach (var lte in labelTextEditors)
             {
                 data.SetDataValue(path, lte.Key, lte.Value);
@@ -149,7 +149,7 @@ namespace LabelCreatorEdge.ViewModels
 
         internal void SetLabelCreatorData(LabelCreatorData data)
         {
-            var lteProfile = data.FindDataSerializable(string.Join(".", new[] { "LabelLanguages", LabelLanguageViewModel.LabelTextEditors }));
+            var lteProfile = data.FindDataSerializable(string.Join(".", new[] { LabelLanguageProfiles.LabelLanguages, LabelLanguageViewModel.LabelTextEditors }));
             if (lteProfile != null)
             {
                 foreach (var item in lteProfile.Values.Items)
