@@ -1,11 +1,14 @@
+using LabelCreator.D365;
 using LabelCreator.Data;
 using LabelCreator.LabelCreatorServices;
 using LabelCreator.Models;
+using LabelCreator.Utils;
 using LabelCreator.ViewModels;
 using LabelCreatorEdge.Views;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace LabelCreatorEdge
 {
@@ -16,7 +19,7 @@ namespace LabelCreatorEdge
     /// </summary>
     public class LabelCreatorEdge
     {
-        private static readonly System.IServiceProvider serviceProvider;
+        private static readonly IServiceProvider serviceProvider;
         private static Lazy<MainFormViewEdge> mainFormView;
 
         /// <summary>
@@ -45,12 +48,12 @@ namespace LabelCreatorEdge
                .Add<ViewModels.LabelLanguageViewModel>()
                .Add<LabelCreatorModel>()
                .Add<ILabelCreatorModel>(x => x.GetRequiredService<LabelCreatorModel>())
-               .Add<LabelCreator.D365.IAxMetadata, LabelCreator.D365.AxMetadata>()
-               .Add<LabelCreator.Utils.IConfigurationStorageable>(x => x.GetRequiredService<MainFormViewModel>())
+               .Add<IAxMetadata, AxMetadata>()
+               .Add<IConfigurationStorageable>(x => x.GetRequiredService<MainFormViewModel>())
                .BuildServiceProvider();
         }
 
-        public async System.Threading.Tasks.Task<object> SelectLabel(dynamic input)
+        public async Task<object> SelectLabel(dynamic input)
         {
             try
             {
@@ -74,7 +77,7 @@ namespace LabelCreatorEdge
             return await ReturnOk();
         }
 
-        public async System.Threading.Tasks.Task<object> SetText(dynamic input)
+        public async Task<object> SetText(dynamic input)
         {
             try
             {
@@ -88,7 +91,7 @@ namespace LabelCreatorEdge
             return await ReturnOk();
         }
 
-        public async System.Threading.Tasks.Task<object> SetHistoryItemSelected(dynamic input)
+        public async Task<object> SetHistoryItemSelected(dynamic input)
         {
             try
             {
@@ -102,7 +105,7 @@ namespace LabelCreatorEdge
             return await ReturnOk();
         }
 
-        public async System.Threading.Tasks.Task<object> DeleteSelectedHistory(dynamic input)
+        public async Task<object> DeleteSelectedHistory(dynamic input)
         {
             try
             {
@@ -119,19 +122,19 @@ namespace LabelCreatorEdge
             return await ReturnOk();
         }
 
-        private System.Threading.Tasks.Task<object> ReturnOk()
+        private Task<object> ReturnOk()
         {
             return ReturnResult("Ok");
         }
 
-        private System.Threading.Tasks.Task<object> ReturnResult(string result)
+        private Task<object> ReturnResult(string result)
         {
             // Wraps a fixed string in a task so every entry point returns a Task<object>, as the
             // host expects.
-            return System.Threading.Tasks.Task.Run<object>(() => result);
+            return Task.Run<object>(() => result);
         }
 
-        public async System.Threading.Tasks.Task<object> Load(dynamic input)
+        public async Task<object> Load(dynamic input)
         {
             try
             {
@@ -162,7 +165,7 @@ namespace LabelCreatorEdge
             return await ReturnOk();
         }
 
-        public async System.Threading.Tasks.Task<object> Close(dynamic input)
+        public async Task<object> Close(dynamic input)
         {
             try
             {
@@ -176,11 +179,11 @@ namespace LabelCreatorEdge
             return await ReturnOk();
         }
 
-        public async System.Threading.Tasks.Task<object> GetState(dynamic input)
+        public async Task<object> GetState(dynamic input)
         {
             // Query methods return null on failure instead of a message, so the caller cannot tell
             // an error from a null result.
-            return await System.Threading.Tasks.Task.Run<object>(() =>
+            return await Task.Run<object>(() =>
             {
                 try
                 {
@@ -194,9 +197,9 @@ namespace LabelCreatorEdge
             });
         }
 
-        public async System.Threading.Tasks.Task<object> GetParameters(dynamic input)
+        public async Task<object> GetParameters(dynamic input)
         {
-            return await System.Threading.Tasks.Task.Run<object>(() =>
+            return await Task.Run<object>(() =>
             {
                 try
                 {
@@ -210,7 +213,7 @@ namespace LabelCreatorEdge
             });
         }
 
-        public async System.Threading.Tasks.Task<object> SetParameters(dynamic input )
+        public async Task<object> SetParameters(dynamic input )
         {
             // A null input is rejected before any member is read, so the view's settings are left
             // unchanged.
@@ -243,7 +246,7 @@ namespace LabelCreatorEdge
             return await ReturnOk();
         }
 
-        public async System.Threading.Tasks.Task<object> SaveLabel(dynamic input)
+        public async Task<object> SaveLabel(dynamic input)
         {
             try
             {
@@ -257,12 +260,12 @@ namespace LabelCreatorEdge
             return await ReturnOk();
         }
 
-        public async System.Threading.Tasks.Task<object> GetDropDownList(dynamic input)
+        public async Task<object> GetDropDownList(dynamic input)
         {
             // The dynamic input is converted to a string before the task starts, outside the try
             // block.
             string dropDownId = input;
-            return await System.Threading.Tasks.Task.Run<object>(() =>
+            return await Task.Run<object>(() =>
             {
                 try
                 {
@@ -276,9 +279,9 @@ namespace LabelCreatorEdge
             });
         }
 
-        public async System.Threading.Tasks.Task<object> GetLabelIdgeneratorList(dynamic input)
+        public async Task<object> GetLabelIdgeneratorList(dynamic input)
         {
-            return await System.Threading.Tasks.Task.Run<object>( () =>
+            return await Task.Run<object>( () =>
             {
                 try
                 {
@@ -294,7 +297,7 @@ namespace LabelCreatorEdge
             });
         }
 
-        public async System.Threading.Tasks.Task<object> SendCommand(dynamic command)
+        public async Task<object> SendCommand(dynamic command)
         {
             try
             {
@@ -311,9 +314,9 @@ namespace LabelCreatorEdge
             return await ReturnOk();
         }
 
-        public async System.Threading.Tasks.Task<object> GetVersionString(dynamic input)
+        public async Task<object> GetVersionString(dynamic input)
         {
-            return await System.Threading.Tasks.Task.Run<object>(() => {
+            return await Task.Run<object>(() => {
                 try
                 {
                     // The version is read through a static member and does not need the view
@@ -329,7 +332,7 @@ namespace LabelCreatorEdge
             });
         }
 
-        public async System.Threading.Tasks.Task<object> CheckForUpdates(dynamic input)
+        public async Task<object> CheckForUpdates(dynamic input)
         {
             try
             {

@@ -73,19 +73,17 @@ namespace LabelCreatorEdge.Controls
             if (items == null)
                 return;
 
-            int c = items.Count();
-
-            int q = Items.Count;
+            int count = Items.Count;
             int i = 0;
 
             // Each item is cast to string, so a non-string element throws InvalidCastException.
             foreach (string item in items)
             {
-                if (i >= q)
+                if (i >= count)
                 {
                     Items.Add(item);
 
-                    q++;
+                    count++;
                 }
                 else if (!string.Equals(Items[i]?.ToString(), item, StringComparison.CurrentCulture))
                 {
@@ -95,12 +93,12 @@ namespace LabelCreatorEdge.Controls
                 i++;
             }
 
-            // Drops the old entries left past the new count; q shrinks as entries are removed.
-            for (; i < q;)
+            // Drops the old entries left past the new count; count shrinks as entries are removed.
+            for (; i < count;)
             {
                 Items.RemoveAt(i);
 
-                q--;
+                count--;
             }
         }
 

@@ -1,3 +1,4 @@
+using LabelCreator.Controls;
 using System;
 using System.Threading.Tasks;
 
@@ -6,7 +7,7 @@ namespace LabelCreatorEdge.Controls
     /// <summary>
     /// Text control whose text the front end mirrors; changes are reported through Callback.
     /// </summary>
-    public class TextControlElectron : LabelCreator.Controls.TextControl, IElectronTextControl
+    public class TextControlElectron : TextControl, IElectronTextControl
     {
         public string Id { get; private set; }
 

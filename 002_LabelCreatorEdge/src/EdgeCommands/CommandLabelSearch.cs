@@ -1,5 +1,9 @@
 using LabelCreator.LabelCreatorServices;
+using LabelCreator.Models;
+using LabelCreator.Utils;
+using LabelCreatorEdge.Utils;
 using System;
+using System.Collections.Generic;
 
 namespace LabelCreatorEdge.EdgeCommands
 {
@@ -11,7 +15,7 @@ namespace LabelCreatorEdge.EdgeCommands
         /// <summary>
         /// The label search manager class.
         /// </summary>
-        protected readonly LabelCreator.LabelCreatorServices.ILabelSearchService _labelSearchManager;
+        protected readonly ILabelSearchService _labelSearchManager;
 
         /// <summary>
         /// Gets the name used when sending commands from electron.
@@ -35,7 +39,7 @@ namespace LabelCreatorEdge.EdgeCommands
         {
             // Throws when no ILabelSearchService is registered, so a missing service shows up when
             // the command is built, not when it runs.
-            _labelSearchManager = serviceProvider.GetRequiredService<LabelCreator.LabelCreatorServices.ILabelSearchService>();
+            _labelSearchManager = serviceProvider.GetRequiredService<ILabelSearchService>();
         }
     }
 
@@ -72,11 +76,11 @@ namespace LabelCreatorEdge.EdgeCommands
         /// <param name="command">The command.</param>
         public override void Execute(string command)
         {
-            LabelCreator.Utils.LabelSearchParameters labelSearchParameters = _labelSearchManager.LabelSearchParameters;
+            LabelSearchParameters labelSearchParameters = _labelSearchManager.LabelSearchParameters;
 
             // Sends the current parameters in one message; the front end matches on
             // "GetLabelSearchParametersCallBack".
-            Utils.EdgeMessages.SendMessageToElectron(new
+            EdgeMessages.SendMessageToElectron(new
             {
                 message = "GetLabelSearchParametersCallBack",
                 language = labelSearchParameters.Language,
@@ -97,7 +101,7 @@ namespace LabelCreatorEdge.EdgeCommands
         /// <summary>
         /// The IConfigurationStorageable interface
         /// </summary>
-        private readonly LabelCreator.Utils.IConfigurationStorageable _configurationable;
+        private readonly IConfigurationStorageable _configurationable;
 
         /// <summary>
         /// Gets the name used when sending commands from electron.
@@ -117,7 +121,7 @@ namespace LabelCreatorEdge.EdgeCommands
         public CommandLabelSearchSetParameters(IServiceProvider serviceProvider)
             : base(serviceProvider)
         {
-            _configurationable = serviceProvider.GetRequiredService<LabelCreator.Utils.IConfigurationStorageable>();
+            _configurationable = serviceProvider.GetRequiredService<IConfigurationStorageable>();
         }
 
         /// <summary>
@@ -126,7 +130,7 @@ namespace LabelCreatorEdge.EdgeCommands
         /// <param name="command">The command.</param>
         public override void Execute(string command)
         {
-            var parameterDictionary = new System.Collections.Generic.Dictionary<string, string>();
+            var parameterDictionary = new Dictionary<string, string>();
             // Takes arguments in "key=value" form; anything without exactly one '=' is skipped, so
             // values with '=' in them are dropped. A repeated key keeps its last value.
             foreach (var arg in Commands.GetArguments(command))
@@ -154,7 +158,7 @@ namespace LabelCreatorEdge.EdgeCommands
     /// </summary>
     internal class CommandLabelSearchEnable : CommandLabelSearch
     {
-        private readonly LabelCreator.Models.ILabelCreatorModel labelCreatorModel;
+        private readonly ILabelCreatorModel labelCreatorModel;
         /// <summary>
         /// Initializes a new instance of the <see cref="CommandLabelSearchEnable"/> class.
         /// </summary>
@@ -162,7 +166,7 @@ namespace LabelCreatorEdge.EdgeCommands
         public CommandLabelSearchEnable(IServiceProvider serviceProvider)
             : base(serviceProvider)
         {
-            labelCreatorModel = serviceProvider.GetRequiredService<LabelCreator.Models.ILabelCreatorModel>();
+            labelCreatorModel = serviceProvider.GetRequiredService<ILabelCreatorModel>();
         }
 
         /// <summary>

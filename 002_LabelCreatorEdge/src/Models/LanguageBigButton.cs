@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using LabelCreator.Utils;
 
 namespace LabelCreatorEdge.Models
 {
@@ -11,8 +12,8 @@ namespace LabelCreatorEdge.Models
     internal class LanguageBigButton
     {
         #region public events
-        internal event LabelCreator.Utils.TextModifiedHandler LanguageLabelModifing;
-        internal event LabelCreator.Utils.TextModifiedHandler LanguageLabelModified;
+        internal event TextModifiedHandler LanguageLabelModifing;
+        internal event TextModifiedHandler LanguageLabelModified;
         internal event ButtonLanguageAddedHandler ButtonLanguageAdded;
         internal event ButtonLanguageRemovedHandler ButtonLanguageRemoved;
         #endregion public events

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using LabelCreator.D365;
 using LabelCreatorEdge.EdgeCommands;
 using LabelCreatorEdge.ViewModels;
@@ -26,7 +27,7 @@ namespace LabelCreatorEdge.Views
             this.commands.Remove(this.CommandString);
         }
 
-        public void AddExternalLabelEditButton(Func<object, System.Threading.Tasks.Task<object>> addLabelToolbarButtonCallback)
+        public void AddExternalLabelEditButton(Func<object, Task<object>> addLabelToolbarButtonCallback)
         {
             string commandString = this.CommandString;
 
