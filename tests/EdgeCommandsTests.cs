@@ -11,8 +11,8 @@ using Xunit;
 namespace LabelCreator.Tests
 {
     /// <summary>
-    /// Jobs 10, 11, 12 and 14: commands through SendCommand, language editors, client parameters,
-    /// information and the external label editor.
+    /// Commands through SendCommand: language editors, client parameters, information and the
+    /// external label editor.
     /// </summary>
     public class EdgeCommandsTests
     {

@@ -9,7 +9,7 @@ using Xunit;
 namespace LabelCreator.Tests
 {
     /// <summary>
-    /// Jobs 3, 4, 5 and 9: metadata, label files, saving and picking labels, label search. Each test
+    /// Metadata, label files, saving and picking labels, and label search. Each test
     /// gets a fresh metadata folder (package V2Pkg, model V2Model, label file VTF in en-US and de);
     /// Dispose unloads the label file and puts the parameters back.
     /// </summary>

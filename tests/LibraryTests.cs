@@ -10,7 +10,7 @@ using Xunit;
 
 namespace LabelCreator.Tests
 {
-    /// <summary>Jobs 15 and 16, and the label file rules of job 4: the library's public classes called directly.</summary>
+    /// <summary>Encryption, text transformers and the label file rules: the library's public classes called directly.</summary>
     public class LibraryTests
     {
         private static readonly byte[] Key = Enumerable.Range(1, 32).Select(n => (byte)n).ToArray();

@@ -8,8 +8,8 @@ using Xunit;
 namespace LabelCreator.Tests
 {
     /// <summary>
-    /// Jobs 1, 2, 6, 7 and 8 through the example host: typing, replace tables, history, settings
-    /// and the generator list. Every test sets the parameters it needs and puts the old ones back.
+    /// Start and close, typing, replace tables, history, settings and the generator list, through
+    /// the example host. Every test sets the parameters it needs and puts the old ones back.
     /// </summary>
     public class TextJobsTests
     {

@@ -12,7 +12,7 @@ using Xunit;
 namespace LabelCreator.Tests
 {
     /// <summary>
-    /// Job 13: CheckForUpdates (and the start-up check's rule) against stubs/update_server.py,
+    /// CheckForUpdates (and the start-up check's rule) against stubs/update_server.py,
     /// reached as the HTTP proxy.
     /// </summary>
     public class UpdateCheckTests

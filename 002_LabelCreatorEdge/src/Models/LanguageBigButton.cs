@@ -52,9 +52,9 @@ namespace LabelCreatorEdge.Models
                 return;
 
             // Raised before the field changes, so handlers still read the old LanguageLabel.
-            LanguageLabelModifing?.Invoke(this, value); // Edge: Check if null
+            LanguageLabelModifing?.Invoke(this, value);
             languageLabel = value;
-            LanguageLabelModified?.Invoke(this, value); // Edge: Check if null
+            LanguageLabelModified?.Invoke(this, value);
         }
         #endregion public properties
 
@@ -73,7 +73,7 @@ namespace LabelCreatorEdge.Models
 
             languages.Add(language);
 
-            ButtonLanguageAdded?.Invoke(this, Id, language); // Edge: Check if null
+            ButtonLanguageAdded?.Invoke(this, Id, language);
             LanguageLabel = GetLanguageTextLabel(Languages);
         }
 
@@ -95,7 +95,7 @@ namespace LabelCreatorEdge.Models
 
             languages.RemoveAt(i);
 
-            ButtonLanguageRemoved?.Invoke(this, Id, language); // Edge: Check if null
+            ButtonLanguageRemoved?.Invoke(this, Id, language);
             LanguageLabel = GetLanguageTextLabel(Languages);
         }
 
@@ -107,7 +107,7 @@ namespace LabelCreatorEdge.Models
         {
             foreach (string language in languages)
             {
-                ButtonLanguageRemoved?.Invoke(this, Id, language); // Edge: Check if null
+                ButtonLanguageRemoved?.Invoke(this, Id, language);
             }
         }
 
@@ -115,7 +115,7 @@ namespace LabelCreatorEdge.Models
         {
             foreach (string language in languages)
             {
-                ButtonLanguageAdded?.Invoke(this, Id, language); // Edge: Check if null
+                ButtonLanguageAdded?.Invoke(this, Id, language);
             }
         }
 
