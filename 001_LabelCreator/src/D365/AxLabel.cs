@@ -394,7 +394,7 @@ namespace LabelCreator.D365
                 return true;
             }
 
-            // Workaround. Dynamix bug - semicolon must be after space if there are white spaces at the beginning of string
+            // Workaround. Dynamics bug - semicolon must be after space if there are white spaces at the beginning of string
             string trimStart = labelString.TrimStart();
             if (trimStart.Length == 0)
                 return false;

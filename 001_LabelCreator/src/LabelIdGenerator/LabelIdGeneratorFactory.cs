@@ -18,8 +18,8 @@ namespace LabelCreator.LabelIdGenerator
                 .Where(type => typeof(ILabelIdGenerator).IsAssignableFrom(type))
                 .Where(type => !type.IsAbstract && !type.IsInterface)
                 .Select(type => new { type, attributes = type.GetCustomAttributes(typeof(LabelIdGeneratorParameterAttribute), false) })
-                .Select(type => new { type, attribute = type.attributes[0] as LabelIdGeneratorParameterAttribute })
-                .Select(type => new { type = type.type.type, Parameter = type.attribute.Parameter })
+                .Select(n => new { n.type, attribute = n.attributes[0] as LabelIdGeneratorParameterAttribute })
+                .Select(n => new { n.type, n.attribute.Parameter })
                 .ToDictionary(p => p.Parameter, p => p.type);
 
         }

@@ -35,14 +35,14 @@ namespace LabelCreator.ViewModels
         private const string LabelSearchParametersDataPath = "LabelSearch";
 
         /// <summary>
-        /// Lock object for CheckCheckUpdatesAtStartup property.
+        /// Lock object for CheckUpdatesAtStartup property.
         /// </summary>
-        private static object CheckCheckUpdatesAtStartupLock = new object();
+        private static object CheckUpdatesAtStartupLock = new object();
 
         /// <summary>
-        /// Is used to store value of CheckCheckUpdatesAtStartup property.
+        /// Is used to store value of CheckUpdatesAtStartup property.
         /// </summary>
-        private bool checkCheckUpdatesAtStartup;
+        private bool checkUpdatesAtStartup;
 
         /// <summary>
         /// Label creator model.
@@ -102,23 +102,23 @@ namespace LabelCreator.ViewModels
         /// <summary>
         /// Determines whether need to auto check programm update.
         /// </summary>
-        public bool CheckCheckUpdatesAtStartup
+        public bool CheckUpdatesAtStartup
         {
             get
             {
                 // The lock is static, so every instance shares it. It guards the flag that the
                 // background update loop started in Load reads from another thread.
-                lock (CheckCheckUpdatesAtStartupLock)
+                lock (CheckUpdatesAtStartupLock)
                 {
-                    return this.checkCheckUpdatesAtStartup;
+                    return this.checkUpdatesAtStartup;
                 }
             }
 
             set
             {
-                lock (CheckCheckUpdatesAtStartupLock)
+                lock (CheckUpdatesAtStartupLock)
                 {
-                    this.checkCheckUpdatesAtStartup = value;
+                    this.checkUpdatesAtStartup = value;
                 }
             }
         }
@@ -662,7 +662,7 @@ namespace LabelCreator.ViewModels
         /// <summary>
         /// Called when the metadata exist state is changed.
         /// </summary>
-        /// <param name="sender">Sender sllasd.</param>
+        /// <param name="sender">Sender.</param>
         private void LabelFilesModel_MetadataPackagesLoaded(object sender)
         {
             // The sender must be a LabelFilesModel, and any other sender throws
@@ -805,7 +805,7 @@ namespace LabelCreator.ViewModels
                 this.EnableLabelsSave = false;
             }
 
-            if (this.CheckCheckUpdatesAtStartup)
+            if (this.CheckUpdatesAtStartup)
             {
                 // The update loop runs in the background and no handle to it is kept. The first
                 // check comes 5 seconds after Load, then one check per day. The flag is read again
@@ -813,7 +813,7 @@ namespace LabelCreator.ViewModels
                 // wait ends. Setting it again later does not restart the loop until the next Load.
                 Task.Factory.StartNew(async () =>
                 {
-                    while (this.CheckCheckUpdatesAtStartup)
+                    while (this.CheckUpdatesAtStartup)
                     {
                         await Task.Delay(5000);
                         CheckUpdate.Check();
@@ -1139,7 +1139,7 @@ namespace LabelCreator.ViewModels
                 MaxHistoryCount = this.historyModel.MaxHistoryCount,
                 ReplaceCharsTableFileNames = this.ReplaceCharsTableFileNames,
                 IgnoredWordsTableFileNames = this.IgnoredWordsTableFileNames,
-                CheckUpdatesAtStartup = this.CheckCheckUpdatesAtStartup
+                CheckUpdatesAtStartup = this.CheckUpdatesAtStartup
             };
         }
 
@@ -1187,7 +1187,7 @@ namespace LabelCreator.ViewModels
 
             this.EnableLabelsSave = parameters.EnableSaveLabels;            
             this.LabelIdGeneratorName = parameters.LabelIdGeneratorName;            
-            this.CheckCheckUpdatesAtStartup = parameters.CheckUpdatesAtStartup;
+            this.CheckUpdatesAtStartup = parameters.CheckUpdatesAtStartup;
             
             // This comes after the stored EnableSaveLabels is applied, so a stored true cannot
             // enable saving without valid metadata.
@@ -1224,7 +1224,7 @@ namespace LabelCreator.ViewModels
             // IgnoredWords.txt, and daily update checks are on.
             this.IgnoredWordsTableFileNames = this.SetTableFileNames(this.IgnoredWordsTableFileNames, new string[] { "IgnoredWords.txt" });
             this.camelTextTransformationModel.LoadIgnoredWordsTableFromFile("IgnoredWords.txt");
-            this.CheckCheckUpdatesAtStartup = true;
+            this.CheckUpdatesAtStartup = true;
         }
 
         /// <summary>
@@ -1380,7 +1380,7 @@ namespace LabelCreator.ViewModels
         }
 
         /// <summary>
-        /// Adds data target to industrialize comboBox.
+        /// Adds data target to the history list.
         /// </summary>
         /// <param name="dataTarget">Data target instance.</param>
         public void AddHistoryListControl(IComboDataTarget dataTarget)

@@ -141,18 +141,18 @@ namespace LabelCreatorEdge.ViewModels
             // Saved under "LabelLanguages.LabelTextEditors". SetLabelCreatorData reads the same
             // path.
             string path = string.Join(".", new[] { LabelLanguageProfiles.LabelLanguages, LabelLanguageViewModel.LabelTextEditors });
-            foreach (var lte in labelTextEditors)
+            foreach (var labelTextEditor in labelTextEditors)
             {
-                data.SetDataValue(path, lte.Key, lte.Value);
+                data.SetDataValue(path, labelTextEditor.Key, labelTextEditor.Value);
             }
         }
 
         internal void SetLabelCreatorData(LabelCreatorData data)
         {
-            var lteProfile = data.FindDataSerializable(string.Join(".", new[] { LabelLanguageProfiles.LabelLanguages, LabelLanguageViewModel.LabelTextEditors }));
-            if (lteProfile != null)
+            var labelTextEditorsSection = data.FindDataSerializable(string.Join(".", new[] { LabelLanguageProfiles.LabelLanguages, LabelLanguageViewModel.LabelTextEditors }));
+            if (labelTextEditorsSection != null)
             {
-                foreach (var item in lteProfile.Values.Items)
+                foreach (var item in labelTextEditorsSection.Values.Items)
                 {
                     // The indexer overwrites duplicate keys instead of throwing. Each restored
                     // editor is announced before the profiles themselves are restored.

@@ -74,7 +74,7 @@ namespace LabelCreatorEdge.Views
         bool newLabelIdExistValue;
         bool newLabelTextExistValue;
         int lockCurrentLabelTextExistUpdate;
-        object lockLockControlsTextUpdate = new object();
+        object controlsTextUpdateLock = new object();
         readonly ConcurrentQueue<object> setTextQueue = new ConcurrentQueue<object>();
         readonly object setTextLock = new object();
         int lockUpdate;
@@ -432,7 +432,7 @@ namespace LabelCreatorEdge.Views
         {
             // lockUpdate can be touched from the background text worker, so every read and write
             // goes through this lock object.
-            lock (lockLockControlsTextUpdate)
+            lock (controlsTextUpdateLock)
             {
                 lockUpdate++;
             }
@@ -440,7 +440,7 @@ namespace LabelCreatorEdge.Views
 
         private void UnLockControlsTextUpdate()
         {
-            lock (lockLockControlsTextUpdate)
+            lock (controlsTextUpdateLock)
             {
                 // An unlock without a matching lock throws instead of letting the counter go
                 // negative.
@@ -611,7 +611,7 @@ namespace LabelCreatorEdge.Views
 
         private bool IsUpdateLocked()
         {
-            lock (lockLockControlsTextUpdate)
+            lock (controlsTextUpdateLock)
             {
                 return lockUpdate > 0;
             }
