@@ -19,7 +19,7 @@ namespace LabelCreator.D365
         /// Holds GetTextKey forms of every text that was added; LoadLabels starts it again with
         /// Labels.
         /// </summary>
-        private HashSet<string> LabelText { get; set; } = new HashSet<string>();
+        private HashSet<string> LabelTextKeys { get; set; } = new HashSet<string>();
 
         private const int NumberOfRetries = 3;
         private const int DelayOnRetry = 1000;
@@ -99,7 +99,7 @@ namespace LabelCreator.D365
             }
 
             Labels = new Dictionary<string, AxLabel>(StringComparer.OrdinalIgnoreCase);
-            LabelText.Clear();
+            LabelTextKeys.Clear();
             LastLabelIdNum = null;
             using (var streamReader = new StreamReader(stream))
             {
@@ -162,9 +162,9 @@ namespace LabelCreator.D365
             var labelTextKey = GetTextKey(label.Text);
             // Adds label text to the hash table if does not exist
 
-            if(!LabelText.Contains(labelTextKey))
+            if(!LabelTextKeys.Contains(labelTextKey))
             {
-                LabelText.Add(labelTextKey);
+                LabelTextKeys.Add(labelTextKey);
             }
 
             // Reset seial label ids, if only load / import labels in to collection
@@ -192,7 +192,7 @@ namespace LabelCreator.D365
         /// <returns>Returns true if the label text exists</returns>
         public bool IsLabelTextExist(string labelText)
         {
-           return LabelText.Contains(GetTextKey(labelText));
+           return LabelTextKeys.Contains(GetTextKey(labelText));
         }
 
         /// <summary>

@@ -49,7 +49,7 @@ namespace LabelCreator.Models
             // The previous file id's watchers and entries are dropped first; LabelFilesUpdated is
             // raised even when the new id is empty. The watchers' lock keeps a reload out while
             // the list changes.
-            lock (OnLabelFileChangedLock)
+            lock (labelFilesLock)
             {
                 CleanLabelFiles();
                 if (!string.IsNullOrEmpty(text))
@@ -188,14 +188,14 @@ namespace LabelCreator.Models
             watcher.Dispose();
         }
 
-        private static object OnLabelFileChangedLock = new object();
+        private static object labelFilesLock = new object();
         private void OnLabelFileChanged(object source, FileSystemEventArgs e)
         {
             try
             {
                 // Watcher events arrive on pool threads; this lock, shared by every instance, lets
                 // only one reload run at a time.
-                lock (OnLabelFileChangedLock)
+                lock (labelFilesLock)
                 {
                     var labelFile = LabelFiles.FirstOrDefault(n => n.LabelFilename.Equals(e.FullPath, StringComparison.InvariantCultureIgnoreCase));
                     if (labelFile == null) return;
@@ -218,7 +218,7 @@ namespace LabelCreator.Models
         {
             // Watcher reloads wait until every file is written, so none reads a half-written file
             // or replaces the labels while they are checked and saved.
-            lock (OnLabelFileChangedLock)
+            lock (labelFilesLock)
             {
                 if (LabelFiles == null || LabelFiles.Count <= 0) return;
                 var defaultLabel = labelCreatorModel.GetLabel();
